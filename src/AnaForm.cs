@@ -197,4 +197,7 @@ namespace RestoranSiparis
         public string[] Liste;
         internal Control Kontrol;
     }
+
+    /// <summary>Giriş alanının türü; belirtilmezse Metin.</summary>
+    internal enum AlanTuru { Metin, Para, Secim, Liste }
 }

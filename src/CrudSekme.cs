@@ -110,7 +110,7 @@ namespace RestoranSiparis {
             grp.Controls.Add(form);
 
             var butonlar = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true, Padding = new Padding(0, 10, 0, 0) };
-            var btnYeni = Ui.Dugme("Yeni"); var btnKaydet = Ui.Dugme("Kaydet", vurgu: true); var btnSil = Ui.Dugme("Sil");
+            var btnYeni = Ui.Dugme("Yeni"); var btnKaydet = Ui.Dugme("Kaydet", birincil: true); var btnSil = Ui.Dugme("Sil");
             btnYeni.Click += (s, e) => Ui.Dene(YeniKayit);
             btnKaydet.Click += (s, e) => Ui.Dene(Kaydet);
             btnSil.Click += (s, e) => Ui.Dene(Sil);
