@@ -69,6 +69,7 @@ static class Ui
         g.DefaultCellStyle = new DataGridViewCellStyle
         {
             BackColor = Color.White,
+            Font = Yazi,
             ForeColor = Metin,
             Padding = new Padding(6, 0, 6, 0),
             SelectionBackColor = VurguAcik,
@@ -130,7 +131,13 @@ static class Ui
                 || t == typeof(decimal) || t == typeof(double) || t == typeof(float);
             // This measures every cell in the column, so the cost grows with the row count.
             // Scale(2) adds a little slack.
-            var en = c.GetPreferredWidth(DataGridViewAutoSizeColumnMode.AllCells, true) + Scale(2);
+            var en = c.GetPreferredWidth(DataGridViewAutoSizeColumnMode.AllCells, true);
+            // Where the grid's own measure is smaller than the header (Mono's gives 5 for any
+            // column), the header and every cell are measured one by one, with the cell padding.
+            if (en < c.HeaderCell.PreferredSize.Width)
+                en = g.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[c.Index].PreferredSize.Width)
+                    .Concat(new[] { c.HeaderCell.PreferredSize.Width }).Max() + g.DefaultCellStyle.Padding.Horizontal;
+            en += Scale(2);
             if (sayisal)
             {
                 c.AutoSizeMode = DataGridViewAutoSizeColumnMode.None;
