@@ -36,7 +36,7 @@ namespace System.Data.OleDb
         internal static OleDbException Ceviri(SqliteException e, string sql)
         {
             var ayrinti = e.Message.Split('\n').Last().Trim();
-            var tablo = ayrinti.Contains(": ") ? ayrinti.Substring(ayrinti.IndexOf(": ") + 2).Split('.')[0] : "";
+            var tablo = ayrinti.Contains(": ") ? ayrinti.Substring(ayrinti.IndexOf(": ", StringComparison.Ordinal) + 2).Split('.')[0] : "";
             if (ayrinti.StartsWith("FOREIGN KEY", StringComparison.Ordinal))
                 return sql.TrimStart().StartsWith("DELETE", StringComparison.OrdinalIgnoreCase)
                     ? new OleDbException("3200", "The record cannot be deleted or changed because another table includes related records.", e)
@@ -77,7 +77,7 @@ namespace System.Data.OleDb
             catch (SqliteException e)
             {
                 Sqlite.Dispose();
-                throw new OleDbException("", e.Message.Replace("\r", "").Replace('\n', ' '), e);
+                throw OleDbException.Ceviri(e, "");
             }
         }
 
