@@ -15,9 +15,9 @@ namespace RestoranSiparis
     {
         /// <summary>
         /// Keys are the column aliases used by both queries, so this one map serves the order grid
-        /// and the item grid. Renaming an alias in SQL needs the same change here.
+        /// and the item grid, and the Yeni Sipariş tab's menu and cart. Renaming an alias in SQL needs the same change here.
         /// </summary>
-        private static readonly Dictionary<string, string> Basliklar = new Dictionary<string, string>
+        internal static readonly Dictionary<string, string> Basliklar = new Dictionary<string, string>
         {
             { "SiparisNo", "No" }, { "SiparisTarihi", "Tarih" }, { "SiparisSaati", "Saat" },
             { "Musteri", "Müşteri" }, { "RestoranAdi", "Restoran" }, { "ToplamTutar", "Tutar (₺)" },

@@ -134,9 +134,10 @@ static class Ui
             var en = c.GetPreferredWidth(DataGridViewAutoSizeColumnMode.AllCells, true);
             // Where the grid's own measure is smaller than the header (Mono's gives 5 for any
             // column), the header and every cell are measured one by one, with the cell padding.
-            if (en < c.HeaderCell.PreferredSize.Width)
+            var baslik = c.HeaderCell.PreferredSize.Width;
+            if (en < baslik)
                 en = g.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[c.Index].PreferredSize.Width)
-                    .Concat(new[] { c.HeaderCell.PreferredSize.Width }).Max() + g.DefaultCellStyle.Padding.Horizontal;
+                    .Concat(new[] { baslik }).Max() + g.DefaultCellStyle.Padding.Horizontal;
             en += Scale(2);
             if (sayisal)
             {

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Windows.Forms;
@@ -12,12 +11,6 @@ namespace RestoranSiparis
     /// </summary>
     internal sealed class YeniSiparisSekme : TabPage
     {
-        private static readonly Dictionary<string, string> Basliklar = new Dictionary<string, string>
-        {
-            { "UrunNo", "Ürün No" }, { "UrunAdi", "Ürün" }, { "Kategori", "Kategori" },
-            { "Fiyat", "Birim Fiyat (₺)" }, { "Miktar", "Miktar" }, { "AraToplam", "Ara Toplam (₺)" }
-        };
-
         private readonly ComboBox _cbMusteri = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 260, Font = Ui.Yazi };
         private readonly ComboBox _cbRestoran = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 260, Font = Ui.Yazi };
         private readonly DataGridView _menu = Ui.Izgara();
@@ -123,7 +116,7 @@ namespace RestoranSiparis
             _menu.DataSource = Db.Sorgu(
                 "SELECT UrunNo, UrunAdi, Kategori, Fiyat FROM MENU_URUNU WHERE RestoranNo = ? ORDER BY Kategori, UrunAdi",
                 Convert.ToInt32(restoran));
-            Ui.Bicimle(_menu, Basliklar);
+            Ui.Bicimle(_menu, SiparislerSekme.Basliklar);
             SepetGoster();
         }
 
@@ -154,7 +147,7 @@ namespace RestoranSiparis
 
         private void SepetGoster()
         {
-            Ui.Bicimle(_sepet, Basliklar, "UrunNo");
+            Ui.Bicimle(_sepet, SiparislerSekme.Basliklar, "UrunNo");
             decimal toplam = _sepetVeri.Rows.Cast<DataRow>().Sum(r => (decimal)r["AraToplam"]);
             _lblToplam.Text = $"{toplam:N2} ₺";
         }
