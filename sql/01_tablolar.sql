@@ -18,7 +18,7 @@ CREATE TABLE MENU_URUNU (
     UrunNo     INTEGER PRIMARY KEY AUTOINCREMENT,
     UrunAdi    VARCHAR(60) NOT NULL,
     Kategori   VARCHAR(30),
-    Fiyat      CURRENCY NOT NULL,
+    Fiyat      DOUBLE NOT NULL, -- Access'te Para Birimi: REAL tutulur, hesaplanan tutarlar da her satırda REAL olur
     RestoranNo INTEGER NOT NULL REFERENCES RESTORAN (RestoranNo)
 );
 

@@ -138,7 +138,7 @@ namespace System.Data.OleDb
         }
 
         public int ExecuteNonQuery() => Calistir(k => { using (k) return k.ExecuteNonQuery(); });
-        public object ExecuteScalar() => Calistir(k => { using (k) return k.ExecuteScalar(); });
+        public object ExecuteScalar() => Calistir(k => { using (k) { var s = k.ExecuteScalar(); return s is double d ? (decimal)d : s; } });
         // The reader keeps its command until it is closed.
         public DbDataReader ExecuteReader(CommandBehavior behavior) => Calistir<DbDataReader>(k => k.ExecuteReader(behavior));
         public void Dispose() { }
@@ -149,9 +149,15 @@ namespace System.Data.OleDb
         private readonly OleDbCommand _k;
         public OleDbDataAdapter(OleDbCommand selectCommand) { _k = selectCommand; }
 
+        /// <summary>Money is kept as REAL (sql/01_tablolar.sql) and reads as decimal, as Access's Currency does.</summary>
         public int Fill(DataTable dataTable) => _k.Calistir(k =>
         {
-            using (k) using (var a = new SqliteDataAdapter(k)) return a.Fill(dataTable);
+            var okunan = new DataTable();
+            using (k) using (var a = new SqliteDataAdapter(k)) a.Fill(okunan);
+            foreach (DataColumn c in okunan.Columns)
+                dataTable.Columns.Add(c.ColumnName, c.DataType == typeof(double) ? typeof(decimal) : c.DataType);
+            foreach (DataRow r in okunan.Rows) dataTable.Rows.Add(r.ItemArray);
+            return okunan.Rows.Count;
         });
 
         public void Dispose() { }

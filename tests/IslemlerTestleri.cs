@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Linq;
 using Xunit;
 
@@ -63,6 +64,18 @@ namespace RestoranSiparis.Tests
             Islemler.SiparisSil(no);
             Assert.Equal(0, Db.Say("SELECT COUNT(*) FROM SIPARIS_DETAY WHERE SiparisNo = ?", no));
             Assert.Equal("Sipariş bulunamadı.", Hata(() => Islemler.SiparisSil(no)));
+        }
+
+        [Fact]
+        public void HesaplananTutarHerSatirdaKurusunuKorur()
+        {
+            Ortak.Kopya();
+            // The new order's whole total is listed first, order 6 (210,50 + 2 × 60,00) after it.
+            int no = Islemler.SiparisOlustur(2, 1, new List<(int, int)> { (1, 1) });
+            var toplam = Db.Sorgu(Islemler.SiparisListeSql).Rows.Cast<DataRow>()
+                .ToDictionary(r => Convert.ToInt32(r["SiparisNo"]), r => r["ToplamTutar"]);
+            Assert.Equal(180m, toplam[no]);
+            Assert.Equal(330.50m, toplam[6]);
         }
 
         [Fact]
