@@ -28,7 +28,7 @@ namespace RestoranSiparis
         private static void Kontrol(string ad, bool sonuc, string ayrinti = "")
         {
             if (sonuc) _basari++; else _hata++;
-            Yaz((sonuc ? "[TAMAM] " : "[HATA ] ") + ad + (ayrinti.Length > 0 ? "  →  " + ayrinti : ""));
+            Yaz((sonuc ? "[TAMAM] " : "[HATA ] ") + ad + (!string.IsNullOrEmpty(ayrinti) ? "  →  " + ayrinti : ""));
         }
 
         /// <summary>Hata vermesi beklenen işlemi çalıştırır; hata vermediyse null, verdiyse Türkçe hata metnini döndürür.</summary>
@@ -159,8 +159,7 @@ namespace RestoranSiparis
             Kontrol("Teslim Edildi: tarih-saat otomatik yazıldı",
                     Convert.ToString(teslim["TeslimatDurumu"]) == "Teslim Edildi" &&
                     !(teslim["TeslimatTarihi"] is DBNull) && !(teslim["TeslimatSaati"] is DBNull),
-                    string.Format("{0:dd.MM.yyyy} {1:HH:mm:ss}",
-                                  Convert.ToDateTime(teslim["TeslimatTarihi"]), Convert.ToDateTime(teslim["TeslimatSaati"])));
+                    string.Format("{0:dd.MM.yyyy} {1:HH:mm:ss}", teslim["TeslimatTarihi"], teslim["TeslimatSaati"]));
 
             // ---- 4. Silme zincirleri: kullanılan üst kayıt DEĞİL silinmeli
             string siparisliMusteri = Beklenen(() => Islemler.Sil("MUSTERI", "MusteriID", musteri, "MUSTERI_TELEFON"));

@@ -15,6 +15,14 @@ namespace RestoranSiparis.Tests
             var rapor = Path.GetTempFileName();
             Assert.Equal(0, Calistir("--oztest", rapor, kopya));
             Assert.Contains("Sonuç: 43 başarılı, 0 hatalı.", File.ReadAllText(rapor));
+
+            // A product numbered 999999 lets the FK check's insert through: that one check fails
+            // and the run goes on to its cleanup.
+            Db.Calistir("INSERT INTO MENU_URUNU (UrunNo, UrunAdi, Kategori, Fiyat, RestoranNo) VALUES (?, ?, ?, ?, ?)",
+                        999999, "Ayran", "İçecek", 15m, 2);
+            Assert.Equal(10, Calistir("--oztest", rapor, kopya));
+            Assert.Contains("[HATA ] Olmayan ürünle detay eklenemedi (FK)", File.ReadAllText(rapor));
+            Assert.Contains("Sonuç: 42 başarılı, 1 hatalı.", File.ReadAllText(rapor));
         }
 
         [Fact]
