@@ -262,10 +262,12 @@ namespace RestoranSiparis {
             }
             // This must be read before Islemler.Kaydet replaces _seciliNo with the returned key.
             bool yeni = _seciliNo == null;
-            _seciliNo = Islemler.Kaydet(_tablo, _anahtar, _seciliNo, vals);
-            // Yenile reselects the saved row through the returned key.
+            int no = Islemler.Kaydet(_tablo, _anahtar, _seciliNo, vals);
+            _seciliNo = no;
+            // Yenile reselects the saved row through the returned key. A search filter may hide
+            // the row, so the message names the key kept in no.
             Yenile();
-            Ui.DurumYaz(yeni ? _tekilAd + " eklendi (No: " + _seciliNo + ")." : _tekilAd + " güncellendi (No: " + _seciliNo + ").");
+            Ui.DurumYaz(yeni ? _tekilAd + " eklendi (No: " + no + ")." : _tekilAd + " güncellendi (No: " + no + ").");
         }
 
         private void Sil() {

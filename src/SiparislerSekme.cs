@@ -303,10 +303,12 @@ namespace RestoranSiparis
                 kurye = Convert.ToInt32(_cbKurye.SelectedValue);
 
             string durum = (string)_cbDurum.SelectedItem;
-            Islemler.TeslimatGuncelle(_seciliNo.Value, kurye, durum, null);
+            int no = _seciliNo.Value;
+            Islemler.TeslimatGuncelle(no, kurye, durum, null);
             // Yenile reselects this order through _seciliNo, so the panel shows the saved values.
+            // A status filter may hide it, so the message names the order kept in no.
             Yenile();
-            Ui.DurumYaz($"Sipariş {_seciliNo}: teslimat güncellendi ({durum}).");
+            Ui.DurumYaz($"Sipariş {no}: teslimat güncellendi ({durum}).");
         }
 
         private void Sil()
