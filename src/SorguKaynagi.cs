@@ -161,6 +161,8 @@ namespace RestoranSiparis
             // Longer than 75 characters: keep 72 and add an ellipsis.
             if (aciklama.Length > 75) aciklama = aciklama.Substring(0, 72).TrimEnd() + "…";
 
+            // With no text left, the tag alone is the title, or null gives the numbered title.
+            if (aciklama.Length == 0) return etiket;
             return etiket == null ? aciklama : etiket + " · " + aciklama;
         }
 
