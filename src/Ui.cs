@@ -152,9 +152,10 @@ static class Ui
                 c.AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
                 // Fill columns never shrink below their content and share the leftover space by
                 // content width, so columns measuring 100 and 300 split it 1:3. Math.Max keeps the
-                // weight positive.
-                c.MinimumWidth = en;
-                c.FillWeight = Math.Max(1, en);
+                // weight positive; Math.Min keeps the width and the weights' sum within the grid's
+                // limits (65536 pixels, a sum of 65535).
+                c.MinimumWidth = Math.Min(en, 65536);
+                c.FillWeight = Math.Max(1, Math.Min(en, 65535 / g.ColumnCount));
             }
         }
         // Doldurma sütunu yoksa son görünür sütun kalan alanı doldurur.
