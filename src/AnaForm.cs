@@ -92,9 +92,9 @@ namespace RestoranSiparis
             Sekmeler.TabPages.Add(Sql);
 
             // DURUM ÇUBUĞU
-            var alt2 = new StatusStrip { BackColor = Color.FromArgb(238, 235, 230), SizingGrip = false, Font = Ui.Yazi };
-            alt2.Items.Add(_durum);
-            alt2.Items.Add(_db);
+            var durumCubugu = new StatusStrip { BackColor = Color.FromArgb(238, 235, 230), SizingGrip = false, Font = Ui.Yazi };
+            durumCubugu.Items.Add(_durum);
+            durumCubugu.Items.Add(_db);
 
             // Docking is laid out from the last added control back to the first, so the status
             // strip and header take their edges first and the filled tab control, added first,
@@ -102,7 +102,7 @@ namespace RestoranSiparis
             Controls.Add(Sekmeler);
             Controls.Add(_ozet);
             Controls.Add(ust);
-            Controls.Add(alt2);
+            Controls.Add(durumCubugu);
 
             // Every status message also refreshes the summary cards, so any tab that reports a
             // change keeps the totals current.

@@ -50,7 +50,7 @@ namespace RestoranSiparis {
                 hata = "Veritabanı dosyası bulunamadı:\n" + path;
                 return false;
             }
-            string kayitYok = null;
+            bool saglayiciYok = false;
             foreach (var prv in Saglayicilar) {
                 try {
                     var test = "Provider=" + prv + ";Data Source=" + path + ";Persist Security Info=False;";
@@ -68,7 +68,7 @@ namespace RestoranSiparis {
                     ex.Message.IndexOf("kayıtlı değil", StringComparison.OrdinalIgnoreCase) >= 0) {
                     // Only a "not registered" error moves on to the next provider; any other error
                     // ends the loop at once with that error's text.
-                    kayitYok = "saglayici-yok";
+                    saglayiciYok = true;
                 } catch (Exception ex) {
                     hata = "Veritabanı açılamadı:\n" + Hatalar.Turkce(ex);
                     return false;
@@ -76,7 +76,7 @@ namespace RestoranSiparis {
             }
             // This is reached only when every provider failed as not registered, since every other
             // outcome returns inside the loop.
-            hata = kayitYok == "saglayici-yok"
+            hata = saglayiciYok
                 ? "Microsoft Access Database Engine (ACE OLEDB, 64 bit) bu bilgisayarda kurulu değil.\n\n" +
                   "Microsoft'un \"Access Database Engine 2016 Redistributable\" (x64) paketini veya 64 bit Microsoft Access'i kurup tekrar deneyin."
                 : "Veritabanına bağlanılamadı.";

@@ -166,9 +166,9 @@ namespace RestoranSiparis
             Kontrol("Siparişi olan müşteri silinemedi (uygulama kontrolü)", siparisliMusteri != null, siparisliMusteri);
 
             // Koruma uygulama kontrolünü atlayan doğrudan silmeyle de sınanır
-            string siparisliMusteri2 = Beklenen(() => Db.Calistir("DELETE FROM MUSTERI WHERE MusteriID = ?", musteri));
+            string siparisliMusteriDogrudan = Beklenen(() => Db.Calistir("DELETE FROM MUSTERI WHERE MusteriID = ?", musteri));
             Kontrol("Siparişi olan müşteri silinemedi (Access FK hatası çevirisi)",
-                    siparisliMusteri2 != null && Db.Say("SELECT COUNT(*) FROM MUSTERI WHERE MusteriID = ?", musteri) == 1, siparisliMusteri2);
+                    siparisliMusteriDogrudan != null && Db.Say("SELECT COUNT(*) FROM MUSTERI WHERE MusteriID = ?", musteri) == 1, siparisliMusteriDogrudan);
 
             // This restaurant has menu items and the test order, so the database must refuse the
             // delete.
@@ -193,9 +193,9 @@ namespace RestoranSiparis
             // the application path and the primary-key error translation are covered.
             string cift = Beklenen(() => Islemler.TelefonEkle("MUSTERI_TELEFON", "MusteriID", musteri, "0555 999 0000"));
             Kontrol("Aynı telefon iki kez eklenemedi", cift != null, cift);
-            string cift2 = Beklenen(() => Db.Calistir(
+            string ciftDogrudan = Beklenen(() => Db.Calistir(
                 "INSERT INTO MUSTERI_TELEFON (MusteriID, Telefon) VALUES (?, ?)", musteri, "0555 999 0000"));
-            Kontrol("Aynı telefon (Access PK hatası çevirisi)", cift2 != null, cift2);
+            Kontrol("Aynı telefon (Access PK hatası çevirisi)", ciftDogrudan != null, ciftDogrudan);
             Islemler.TelefonSil("MUSTERI_TELEFON", "MusteriID", musteri, "0555 999 0000");
             Kontrol("Müşteri telefonu silindi", !Islemler.Telefonlar("MUSTERI_TELEFON", "MusteriID", musteri).Contains("0555 999 0000"));
 

@@ -81,23 +81,23 @@ namespace RestoranSiparis
             sol.RowStyles.Add(new RowStyle(SizeType.AutoSize));
             sol.RowStyles.Add(new RowStyle(SizeType.Percent, 32f));
 
-            var sol1 = new FlowLayoutPanel { AutoSize = true, Dock = DockStyle.Fill, WrapContents = false, Margin = new Padding(0, 0, 0, 6) };
-            sol1.Controls.Add(Ui.Etiket("Durum:"));
+            var filtreSeridi = new FlowLayoutPanel { AutoSize = true, Dock = DockStyle.Fill, WrapContents = false, Margin = new Padding(0, 0, 0, 6) };
+            filtreSeridi.Controls.Add(Ui.Etiket("Durum:"));
             _cbDurumFiltre.Items.Add("(Tümü)");
             _cbDurumFiltre.Items.AddRange(Durum.Hepsi.Cast<object>().ToArray());
             _cbDurumFiltre.SelectedIndex = 0;
             _cbDurumFiltre.Margin = new Padding(0, 4, 8, 0);
             _cbDurumFiltre.SelectedIndexChanged += (s, e) => Suz();
-            sol1.Controls.Add(_cbDurumFiltre);
+            filtreSeridi.Controls.Add(_cbDurumFiltre);
 
-            var b1 = Ui.Dugme("Yenile");
-            b1.Click += (s, e) => Ui.Dene(Yenile);
-            var b2 = Ui.Dugme("+ Yeni Sipariş", true);
-            b2.Click += (s, e) => YeniSiparisIstendi?.Invoke();
-            var b3 = Ui.Dugme("Siparişi Sil");
-            b3.Click += (s, e) => Ui.Dene(Sil);
-            sol1.Controls.AddRange(new Control[] { b1, b2, b3 });
-            sol.Controls.Add(sol1, 0, 0);
+            var btnYenile = Ui.Dugme("Yenile");
+            btnYenile.Click += (s, e) => Ui.Dene(Yenile);
+            var btnYeniSiparis = Ui.Dugme("+ Yeni Sipariş", true);
+            btnYeniSiparis.Click += (s, e) => YeniSiparisIstendi?.Invoke();
+            var btnSil = Ui.Dugme("Siparişi Sil");
+            btnSil.Click += (s, e) => Ui.Dene(Sil);
+            filtreSeridi.Controls.AddRange(new Control[] { btnYenile, btnYeniSiparis, btnSil });
+            sol.Controls.Add(filtreSeridi, 0, 0);
 
             sol.Controls.Add(_grid, 0, 1);
 
@@ -144,10 +144,10 @@ namespace RestoranSiparis
             grupTeslim.Controls.Add(bilgi);
             bilgi.BringToFront();
 
-            var b4 = Ui.Dugme("Teslimatı Kaydet", true);
-            b4.Click += (s, e) => Ui.Dene(TeslimatKaydet);
+            var btnTeslimatKaydet = Ui.Dugme("Teslimatı Kaydet", true);
+            btnTeslimatKaydet.Click += (s, e) => Ui.Dene(TeslimatKaydet);
             var alt = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true, Padding = new Padding(0, 4, 0, 0) };
-            alt.Controls.Add(b4);
+            alt.Controls.Add(btnTeslimatKaydet);
             grupTeslim.Controls.Add(alt);
             alt.BringToFront();
 

@@ -148,9 +148,9 @@ namespace RestoranSiparis
             // "[S3] Delivered orders per courier (LEFT JOIN); grouped" becomes "S3 · Delivered
             // orders per courier": the parentheses are dropped, then the text is cut at ';' (index
             // 28).
-            var figur = Regex.Match(yorum, @"^\[([^\]]+)\]\s*(.*)$");
-            string etiket = figur.Success ? figur.Groups[1].Value : null;
-            string aciklama = figur.Success ? figur.Groups[2].Value : yorum;
+            var eslesme = Regex.Match(yorum, @"^\[([^\]]+)\]\s*(.*)$");
+            string etiket = eslesme.Success ? eslesme.Groups[1].Value : null;
+            string aciklama = eslesme.Success ? eslesme.Groups[2].Value : yorum;
 
             aciklama = Regex.Replace(aciklama, @"\s*\([^)]*\)", "");
             int kesim = aciklama.IndexOfAny(new[] { ';', ':' });

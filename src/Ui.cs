@@ -104,10 +104,10 @@ static class Ui
                 c.DefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleRight;
             }
             // Adında "Saat" geçen tarih sütunları "HH:mm", diğerleri "dd.MM.yyyy" biçiminde gösterilir.
-            bool saatString = ad.IndexOf("Saat", StringComparison.OrdinalIgnoreCase) >= 0;
+            bool saatSutunu = ad.IndexOf("Saat", StringComparison.OrdinalIgnoreCase) >= 0;
             if (c.ValueType == typeof(DateTime))
             {
-                c.DefaultCellStyle.Format = saatString ? "HH:mm" : "dd.MM.yyyy";
+                c.DefaultCellStyle.Format = saatSutunu ? "HH:mm" : "dd.MM.yyyy";
             }
         }
         // Widths are measured last, once formats and visibility are final, since formatted text
