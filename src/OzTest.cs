@@ -77,15 +77,7 @@ namespace RestoranSiparis
             Kontrol("SiparisNo OtomatikSayı değil (MAX+1 kullanılacak)",
                     !Db.OtomatikSayiMi("SIPARIS", "SiparisNo"));
 
-            var listeli = Db.Sorgu(
-                "SELECT S.SiparisNo, S.SiparisTarihi, S.SiparisSaati, " +
-                "M.Ad & ' ' & M.Soyad AS Musteri, R.RestoranAdi, " +
-                "(SELECT SUM(D.Miktar * U.Fiyat) FROM SIPARIS_DETAY AS D " +
-                " INNER JOIN MENU_URUNU AS U ON D.UrunNo = U.UrunNo WHERE D.SiparisNo = S.SiparisNo) AS ToplamTutar, " +
-                "S.TeslimatDurumu, S.KuryeID, K.Ad & ' ' & K.Soyad AS Kurye, S.TeslimatTarihi, S.TeslimatSaati " +
-                "FROM ((SIPARIS AS S INNER JOIN MUSTERI AS M ON S.MusteriID = M.MusteriID) " +
-                "INNER JOIN RESTORAN AS R ON S.RestoranNo = R.RestoranNo) " +
-                "LEFT JOIN KURYE AS K ON S.KuryeID = K.KuryeID ORDER BY S.SiparisNo DESC");
+            var listeli = Db.Sorgu(Islemler.SiparisListeSql);
             // Because of DESC, the first row is the highest SiparisNo. Its total is Null when that
             // order has no detail rows.
             Kontrol("Sipariş listesi + türetilmiş toplam", listeli.Rows.Count > 0,
@@ -119,7 +111,7 @@ namespace RestoranSiparis
             // unexpected exception.
             var yeni = Db.Sorgu("SELECT * FROM SIPARIS WHERE SiparisNo = ?", no).Rows[0];
             Kontrol("Yeni sipariş: durum Hazırlanıyor, kurye NULL",
-                    Convert.ToString(yeni["TeslimatDurumu"]) == "Hazırlanıyor" && yeni["KuryeID"] is DBNull);
+                    Convert.ToString(yeni["TeslimatDurumu"]) == Durum.Hazirlaniyor && yeni["KuryeID"] is DBNull);
             Kontrol("Türetilmiş toplam = Σ Miktar × Fiyat", Islemler.ToplamTutar(no) == beklenenToplam,
                     string.Format("{0:N2} ₺ (beklenen {1:N2} ₺)", Islemler.ToplamTutar(no), beklenenToplam));
 
@@ -141,23 +133,23 @@ namespace RestoranSiparis
             int kurye = Convert.ToInt32(Db.Tekil("SELECT MIN(KuryeID) FROM KURYE"));
 
             // Kuryesiz "Yolda" olmamalı
-            string kuryesiz = Beklenen(() => Islemler.TeslimatGuncelle(no, null, "Yolda"));
+            string kuryesiz = Beklenen(() => Islemler.TeslimatGuncelle(no, null, Durum.Yolda));
             Kontrol("Kuryesiz 'Yolda' reddedildi", kuryesiz != null, kuryesiz);
 
             // The order must reach "Yolda" before "Teslim Edildi". While "Yolda", the delivery
             // date must still be empty.
-            Islemler.TeslimatGuncelle(no, kurye, "Yolda");
+            Islemler.TeslimatGuncelle(no, kurye, Durum.Yolda);
             var yolda = Db.Sorgu("SELECT KuryeID, TeslimatDurumu, TeslimatTarihi FROM SIPARIS WHERE SiparisNo = ?", no).Rows[0];
             Kontrol("Kurye atandı, durum Yolda, teslim tarihi boş",
                     Convert.ToInt32(yolda["KuryeID"]) == kurye &&
-                    Convert.ToString(yolda["TeslimatDurumu"]) == "Yolda" && yolda["TeslimatTarihi"] is DBNull);
+                    Convert.ToString(yolda["TeslimatDurumu"]) == Durum.Yolda && yolda["TeslimatTarihi"] is DBNull);
 
             // The delivery date and time must be filled by the transition itself, because none are
             // passed in.
-            Islemler.TeslimatGuncelle(no, kurye, "Teslim Edildi");
+            Islemler.TeslimatGuncelle(no, kurye, Durum.TeslimEdildi);
             var teslim = Db.Sorgu("SELECT TeslimatDurumu, TeslimatTarihi, TeslimatSaati FROM SIPARIS WHERE SiparisNo = ?", no).Rows[0];
             Kontrol("Teslim Edildi: tarih-saat otomatik yazıldı",
-                    Convert.ToString(teslim["TeslimatDurumu"]) == "Teslim Edildi" &&
+                    Convert.ToString(teslim["TeslimatDurumu"]) == Durum.TeslimEdildi &&
                     !(teslim["TeslimatTarihi"] is DBNull) && !(teslim["TeslimatSaati"] is DBNull),
                     string.Format("{0:dd.MM.yyyy} {1:HH:mm:ss}", teslim["TeslimatTarihi"], teslim["TeslimatSaati"]));
 

@@ -47,9 +47,9 @@ namespace RestoranSiparis
                     // Only "Hazırlanıyor" and "Yolda" count as active. Statuses are matched as
                     // exact strings, so they must equal the stored text.
                     _aktif.Sayi = oturum.Say("SELECT COUNT(*) FROM SIPARIS WHERE TeslimatDurumu IN (?, ?)",
-                        "Hazırlanıyor", "Yolda").ToString();
+                        Durum.Hazirlaniyor, Durum.Yolda).ToString();
                     _teslim.Sayi = oturum.Say("SELECT COUNT(*) FROM SIPARIS WHERE TeslimatDurumu = ?",
-                        "Teslim Edildi").ToString();
+                        Durum.TeslimEdildi).ToString();
                 }
             }
             catch { /* özet, formu düşürmemeli */ }

@@ -204,15 +204,7 @@ namespace RestoranSiparis
                 // rows gets NULL here and shows as 0. The courier uses a LEFT JOIN so unassigned
                 // orders still appear, but orders lacking a matching customer or restaurant are
                 // left out by the inner joins.
-                _veri = Db.Sorgu(
-                    "SELECT S.SiparisNo, S.SiparisTarihi, S.SiparisSaati, M.Ad & ' ' & M.Soyad AS Musteri, " +
-                    "R.RestoranAdi, (SELECT SUM(D.Miktar * U.Fiyat) FROM SIPARIS_DETAY AS D " +
-                    "INNER JOIN MENU_URUNU AS U ON D.UrunNo = U.UrunNo WHERE D.SiparisNo = S.SiparisNo) AS ToplamTutar, " +
-                    "S.TeslimatDurumu, S.KuryeID, K.Ad & ' ' & K.Soyad AS Kurye, " +
-                    "S.TeslimatTarihi, S.TeslimatSaati " +
-                    "FROM ((SIPARIS AS S INNER JOIN MUSTERI AS M ON S.MusteriID = M.MusteriID) " +
-                    "INNER JOIN RESTORAN AS R ON S.RestoranNo = R.RestoranNo) " +
-                    "LEFT JOIN KURYE AS K ON S.KuryeID = K.KuryeID ORDER BY S.SiparisNo DESC");
+                _veri = Db.Sorgu(Islemler.SiparisListeSql);
                 _grid.DataSource = _veri;
                 Ui.Bicimle(_grid, Basliklar, "KuryeID", "TeslimatTarihi", "TeslimatSaati");
                 Suz();
@@ -281,11 +273,7 @@ namespace RestoranSiparis
 
             // Item rows are reloaded from the database on every selection change. The order number
             // fills the positional "?" parameter.
-            _detay.DataSource = Db.Sorgu(
-                "SELECT D.UrunNo, U.UrunAdi, U.Kategori, U.Fiyat, D.Miktar, " +
-                "D.Miktar * U.Fiyat AS AraToplam FROM SIPARIS_DETAY AS D " +
-                "INNER JOIN MENU_URUNU AS U ON D.UrunNo = U.UrunNo WHERE D.SiparisNo = ? ORDER BY U.UrunAdi",
-                _seciliNo.Value);
+            _detay.DataSource = Db.Sorgu(Islemler.SiparisDetaySql, _seciliNo.Value);
             Ui.Bicimle(_detay, Basliklar);
 
             decimal toplam = satir["ToplamTutar"] is DBNull ? 0m : Convert.ToDecimal(satir["ToplamTutar"]);
