@@ -164,10 +164,9 @@ namespace RestoranSiparis
                 // When no database has been opened yet, the dialog opens in its default folder.
                 if (Db.DbPath != null) d.InitialDirectory = Path.GetDirectoryName(Db.DbPath);
                 if (d.ShowDialog(this) != DialogResult.OK) return;
-                string hata;
                 // If the connection fails, the tabs and status are left untouched and keep showing
                 // the previous database.
-                if (!Db.Baglan(d.FileName, out hata))
+                if (!Db.Baglan(d.FileName, out string hata))
                 {
                     MessageBox.Show(hata, "Hata", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return;

@@ -60,7 +60,7 @@ namespace RestoranSiparis
             private readonly Color _renk;
             private readonly Label _sayi = new Label
             {
-                AutoSize = true, Font = new System.Drawing.Font("Segoe UI Semibold", 17F),
+                AutoSize = true, Font = new Font("Segoe UI Semibold", 17F),
                 ForeColor = Ui.Metin, Location = new Point(18, 6)
             };
             private readonly Label _ad = new Label

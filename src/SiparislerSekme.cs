@@ -277,7 +277,7 @@ namespace RestoranSiparis
             Ui.Bicimle(_detay, Basliklar);
 
             decimal toplam = satir["ToplamTutar"] is DBNull ? 0m : Convert.ToDecimal(satir["ToplamTutar"]);
-            _lblToplam.Text = $"{toplam.ToString("N2")} ₺";
+            _lblToplam.Text = $"{toplam:N2} ₺";
         }
 
         private void TeslimatKaydet()
@@ -292,7 +292,7 @@ namespace RestoranSiparis
 
             string durum = (string)_cbDurum.SelectedItem;
             int no = _seciliNo.Value;
-            Islemler.TeslimatGuncelle(no, kurye, durum, null);
+            Islemler.TeslimatGuncelle(no, kurye, durum);
             // Yenile reselects this order through _seciliNo, so the panel shows the saved values.
             // A status filter may hide it, so the message names the order kept in no.
             Yenile();

@@ -29,7 +29,7 @@ static class Ui
     public static float ScaleFactor = 1f;
 
     /// <summary>Piksel değerini <see cref="ScaleFactor"/> ile ölçekleyip yuvarlar.</summary>
-    public static int Scale(int v) => (int)System.Math.Round(v * ScaleFactor);
+    public static int Scale(int v) => (int)Math.Round(v * ScaleFactor);
 
     /// <summary>Tüm listeler/tablolar için ortak stilde DataGridView üretir.</summary>
     public static DataGridView Izgara()
